@@ -9,7 +9,7 @@ public class RunComputeShader : MonoBehaviour
 
     void Start()
     {
-
+        RunShader();
     }
 
     void Update()

@@ -41,6 +41,7 @@ public class WorldDebug : MonoBehaviour
 			{
 				GameObject.Destroy(lines[i].material);
 				lines.RemoveAt(i);
+				i--;
 			}
 		}
 	}
