@@ -484,14 +484,12 @@ namespace UnityEngine
             Graphics.EndFrame();
         }
 
-        // Empties the scene and restarts time, for a host that starts over.
+        // Empties the scene, as loading an empty one would; time goes on.
         public static void Clear()
         {
             Object.all.Clear();
             Object.destroyLater.Clear();
             started.Clear();
-            Time.time = 0;
-            Time.frameCount = 0;
             Graphics.EndFrame();
             Graphics.EndFrame();
         }

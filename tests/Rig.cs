@@ -13,8 +13,8 @@ static class Rig
     public static SteamVR_Controller.Device Right => SteamVR_Controller.Input(2);
 
     /// <summary>
-    /// A new scene holding the tracked headset and controllers and the input component, with the
-    /// devices tracked and at rest.
+    /// A new scene holding the tracked headset and controllers and the input component, after a
+    /// frame with the devices tracked and at rest.
     /// </summary>
     public static ViveInputUpdater Build()
     {
@@ -30,6 +30,7 @@ static class Rig
         input.hmd = Tracked(SteamVR_TrackedObject.EIndex.Hmd);
         input.left = Tracked(SteamVR_TrackedObject.EIndex.Device1);
         input.right = Tracked(SteamVR_TrackedObject.EIndex.Device2);
+        Frames(1);
         return input;
     }
 
