@@ -15,6 +15,9 @@ public class SceneTests
         WorldDebug.DrawLine(Vector3.zero, Vector3.forward, Color.magenta);
         Rig.Frames(1);
         Assert.Equal(3, Graphics.meshes.Count);
+        // The unit cube is stretched along the line and centred on it.
+        Matrix4x4 untimed = Graphics.meshes.Single(m => m.material.color.g == 0 && m.material.color.b == 1).matrix;
+        Assert.Equal((0.5f, 1f), (untimed.GetColumn(3).z, untimed.GetColumn(2).z));
         // At 90 frames a second the red line's last frame is the 5th; the cyan one after it is
         // drawn in that frame too, and to its own 10th.
         for (int frame = 2; frame <= 11; frame++)
