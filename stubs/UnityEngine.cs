@@ -470,10 +470,12 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Time.frameCount++;
-            foreach (MonoBehaviour script in Scripts().Where(started.Add))
+            // A script added during the frame starts on the next one.
+            List<MonoBehaviour> scripts = Scripts();
+            foreach (MonoBehaviour script in scripts.Where(started.Add))
                 Send(script, "Start");
             foreach (string message in new[] { "FixedUpdate", "Update", "OnRenderObject" })
-                foreach (MonoBehaviour script in Scripts().Where(s => s && started.Contains(s)))
+                foreach (MonoBehaviour script in scripts.Where(s => s))
                     Send(script, message);
             foreach (var doomed in Object.destroyLater.Where(d => d.time <= Time.time).ToList())
             {
