@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -92,19 +93,18 @@ public class MakeCubes : MonoBehaviour
                 string line;
                 while((line = reader.ReadLine()) != null)
                 {
-                    if(string.IsNullOrEmpty(line))
+                    if(string.IsNullOrWhiteSpace(line))
                     {
                         continue;
                     }
 
-                    // Lines starting with "//" are comments; a one-character line makes Substring
-                    // throw, which ends the whole read through the outer catch.
-                    if(line.Substring(0, 2).Equals("//"))
+                    // Lines starting with "//" are comments.
+                    if(line.StartsWith("//"))
                     {
                         continue;
                     }
 
-                    string modifLine = line;
+                    string modifLine = "";
                     for(int i = 0; i < line.Length; i++)
                     {
                         if(line[i].Equals(' '))
@@ -115,7 +115,7 @@ public class MakeCubes : MonoBehaviour
                         modifLine += line[i];
                     }
 
-                    modifLine = line;
+                    line = modifLine;
                     // A line with no colon gives one part, so parts[1] throws; outside a per-key
                     // try this aborts the rest of the file.
                     string[] parts = line.Split(new string[] { ":" }, System.StringSplitOptions.RemoveEmptyEntries);
@@ -203,7 +203,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            controllerForce = Mathf.Clamp(float.Parse(parts[1]), 0, 200);
+                            controllerForce = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 200);
                         }
                         catch(System.Exception e)
                         {
@@ -216,7 +216,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            dispersionDistance = Mathf.Clamp(float.Parse(parts[1]), 0, 1);
+                            dispersionDistance = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 1);
                         }
                         catch(System.Exception e)
                         {
@@ -229,7 +229,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            dispersionFactor = Mathf.Clamp(float.Parse(parts[1]), -1, 1);
+                            dispersionFactor = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), -1, 1);
                         }
                         catch(System.Exception e)
                         {
@@ -242,7 +242,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            dampening = Mathf.Clamp(float.Parse(parts[1]), 0, 0.01f);
+                            dampening = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 0.01f);
                         }
                         catch(System.Exception e)
                         {
@@ -255,7 +255,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            maxVelocity = Mathf.Clamp(float.Parse(parts[1]), 0, 10);
+                            maxVelocity = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 10);
                         }
                         catch(System.Exception e)
                         {
@@ -268,7 +268,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            minCharge = Mathf.Clamp(float.Parse(parts[1]), 0, 10);
+                            minCharge = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 10);
                         }
                         catch(System.Exception e)
                         {
@@ -281,7 +281,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            maxCharge = Mathf.Clamp(float.Parse(parts[1]), 0, 10);
+                            maxCharge = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 10);
                         }
                         catch(System.Exception e)
                         {
@@ -294,7 +294,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            shadowStrength = Mathf.Clamp(float.Parse(parts[1]), 0, 1);
+                            shadowStrength = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 1);
                         }
                         catch(System.Exception e)
                         {
@@ -307,7 +307,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            minBrightness = Mathf.Clamp(float.Parse(parts[1]), 0, 1);
+                            minBrightness = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 1);
                         }
                         catch(System.Exception e)
                         {
@@ -322,7 +322,7 @@ public class MakeCubes : MonoBehaviour
                         {
                             // Lower bound is 0.1 rather than 0 here and for maxSizeDistance,
                             // keeping these radii above zero.
-                            lightRadius = Mathf.Clamp(float.Parse(parts[1]), 0.1f, 5);
+                            lightRadius = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0.1f, 5);
                         }
                         catch(System.Exception e)
                         {
@@ -335,7 +335,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            minSize = Mathf.Clamp(float.Parse(parts[1]), 0, 0.1f);
+                            minSize = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 0.1f);
                         }
                         catch(System.Exception e)
                         {
@@ -348,7 +348,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            maxSize = Mathf.Clamp(float.Parse(parts[1]), 0, 0.1f);
+                            maxSize = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0, 0.1f);
                         }
                         catch(System.Exception e)
                         {
@@ -361,7 +361,7 @@ public class MakeCubes : MonoBehaviour
                     {
                         try
                         {
-                            maxSizeDistance = Mathf.Clamp(float.Parse(parts[1]), 0.1f, 5);
+                            maxSizeDistance = Mathf.Clamp(float.Parse(parts[1], CultureInfo.InvariantCulture), 0.1f, 5);
                         }
                         catch(System.Exception e)
                         {

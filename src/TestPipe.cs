@@ -53,8 +53,8 @@ public class TestPipe : MonoBehaviour
     {
         buffer.SetData(data.ToArray());
 
-        mat.SetPass(0);
         mat.SetBuffer("bufferPoints", buffer);
+        mat.SetPass(0);
         Graphics.DrawProcedural(MeshTopology.Lines, buffer.count);
     }
 

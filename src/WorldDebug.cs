@@ -78,7 +78,9 @@ public class WorldDebug : MonoBehaviour
 		currLine.stopTime = 0;
 		currLine.material = new Material(lineMat);
 		currLine.material.color = color;
-		// Drawn for this frame only and never added to the list.
+		// Drawn for this frame only and never added to the list; its material copy is destroyed
+		// after a delay, so in a later frame than the one that draws it.
 		Graphics.DrawMesh(mesh, currLine.matrix, currLine.material, 0);
+		GameObject.Destroy(currLine.material, Time.deltaTime);
 	}
 }

@@ -366,7 +366,13 @@ namespace UnityEngine
             values = new Dictionary<string, object>(source.values);
         }
 
-        public bool SetPass(int pass) => true;
+        // Applies the values set so far to the draws that follow, as the GPU sees them.
+        public bool SetPass(int pass)
+        {
+            Graphics.pass = new Dictionary<string, object>(values);
+            return true;
+        }
+
         public void SetBuffer(string name, ComputeBuffer value) => values[name] = value;
         public void SetFloat(string name, float value) => values[name] = value;
     }
@@ -445,6 +451,7 @@ namespace UnityEngine
     {
         public static List<(MeshTopology topology, int count)> procedural = new List<(MeshTopology, int)>();
         public static List<(Mesh mesh, Matrix4x4 matrix, Material material)> meshes = new List<(Mesh, Matrix4x4, Material)>();
+        public static Dictionary<string, object> pass;
         static List<(MeshTopology, int)> nextProcedural = new List<(MeshTopology, int)>();
         static List<(Mesh, Matrix4x4, Material)> nextMeshes = new List<(Mesh, Matrix4x4, Material)>();
 

@@ -109,7 +109,8 @@ public class InputTests
             Rig.Right.position = new Vector3(x, 0, 0);
             Rig.Frames(1);
         }
-        PipeData[] points = (PipeData[])((ComputeBuffer)pipe.mat.values["bufferPoints"]).data;
+        // What the draw reads: the buffer bound when the pass was set.
+        PipeData[] points = (PipeData[])((ComputeBuffer)Graphics.pass["bufferPoints"]).data;
         Assert.Equal(new float[] { 1, 2, 2, 3, 3 }, points.Select(p => p.position.x));
         Assert.Equal((MeshTopology.Lines, 5), Graphics.procedural.Single());
     }

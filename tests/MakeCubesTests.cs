@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -47,6 +48,21 @@ public class MakeCubesTests
         Rig.Frames(1);
         Assert.Equal((300, 50f), (cubes.cubeCount, cubes.controllerForce));
         Assert.Same(cubes.materialOptions[2], cubes.mat);
+
+        // Dotted values whatever the locale.
+        CultureInfo locale = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        (comma.NumberFormat.NumberDecimalSeparator, comma.NumberFormat.NumberGroupSeparator) = (",", ".");
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            cubes = Cubes("dispersionDistance: 0.25\n");
+            Rig.Frames(1);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = locale;
+        }
+        Assert.Equal(0.25f, cubes.dispersionDistance);
     }
 
     [Fact]

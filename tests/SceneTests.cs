@@ -26,6 +26,8 @@ public class SceneTests
             float[] drawn = Graphics.meshes.Select(m => m.material.color.r).ToArray();
             Assert.Equal(frame <= 5 ? new float[] { 1, 0 } : frame <= 10 ? new float[] { 0 } : new float[0], drawn);
         }
+        // Every line's material copy is gone with it: only the input material is left.
+        Assert.Single(Resources.FindObjectsOfTypeAll<Material>());
     }
 
     [Fact]
