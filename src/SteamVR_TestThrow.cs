@@ -21,7 +21,7 @@ public class SteamVR_TestThrow : MonoBehaviour
 		// The joint doubles as state, so only one object is held at a time.
 		if (joint == null && device.GetTouchDown(SteamVR_Controller.ButtonMask.Touchpad))
 		{
-			GameObject go = (GameObject)Instantiate(prefab);
+			GameObject go = Instantiate(prefab);
 			go.transform.position = attachPoint.transform.position;
 
 			joint = go.AddComponent<FixedJoint>();

@@ -216,9 +216,9 @@ namespace UnityEngine
         }
 
         // Copies the object and, for a GameObject, each of its components, which then wake.
-        public static Object Instantiate(Object original)
+        public static T Instantiate<T>(T original) where T : Object
         {
-            Object copy = original.Copy();
+            T copy = (T)original.Copy();
             copy.name = original.name + "(Clone)";
             if (copy is GameObject go)
             {
